@@ -7,7 +7,6 @@ namespace Brimerel.Xcalibur.Service.Host
     using Contracts;
     using Contracts.Acquisition;
     using Contracts.Auditing;
-    using Contracts.DataProcess;
     using Contracts.Queue;
     using Contracts.Workflow;
     using Common.Models;

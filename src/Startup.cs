@@ -17,6 +17,7 @@ namespace Brimerel.Xcalibur.Service.Host
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.Extensions.Logging;
+    using Microsoft.OpenApi;
 
     using Swashbuckle.AspNetCore.Swagger;
 
@@ -60,7 +61,9 @@ namespace Brimerel.Xcalibur.Service.Host
         /// <returns>The Autofac based service provider.</returns>
         public IServiceProvider ConfigureServices(IServiceCollection services)
         {
-            services.AddMvc().SetCompatibilityVersion(CompatibilityVersion.Version_2_1);
+            services.AddMvc().AddNewtonsoftJson().SetCompatibilityVersion(CompatibilityVersion.Version_2_1);
+            // Autofac resolves any array, so parameters such as string[] would bind from services.
+            services.Configure<ApiBehaviorOptions>(options => options.DisableImplicitFromServicesParameters = true);
             services.AddSignalR();
             services.AddOptions();
 
@@ -84,13 +87,13 @@ namespace Brimerel.Xcalibur.Service.Host
                             .AllowCredentials();
                     }));
             
-            services.AddSwaggerGen(c => { c.SwaggerDoc("v1", new Info {Title = "XcalService", Version = "v1"}); });
+            services.AddSwaggerGen(c => { c.SwaggerDoc("v1", new OpenApiInfo {Title = "XcalService", Version = "v1"}); });
 
             var builder = new ContainerBuilder();
             _bootStrapper.Startup(builder, services);
 
             builder.Populate(services);
-            AutofacContainer = builder.Build(Autofac.Builder.ContainerBuildOptions.ExcludeDefaultModules);
+            AutofacContainer = builder.Build();
 
             return new AutofacServiceProvider(AutofacContainer);
         }
@@ -108,8 +111,8 @@ namespace Brimerel.Xcalibur.Service.Host
             logger.SetLogger(_logger);
 
 
-            app.UseSignalR(routes => { routes.MapHub<NotificationHub>("/notificationHub"); });
-            app.UseMvc();
+            app.UseRouting();
+            app.UseEndpoints(routes => { routes.MapHub<NotificationHub>("/notificationHub"); routes.MapControllers(); });
 
             app.UseSwagger();
             app.UseSwaggerUI(c => { c.SwaggerEndpoint("/swagger/v1/swagger.json", "XcalService v1"); });

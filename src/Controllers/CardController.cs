@@ -340,10 +340,8 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
             }
             catch (Exception ex)
             {
-                // This catch reuses the "CancelMethodDownload" prefix, so a failed retry shows up
-                // in logs under the cancel name.
                 var e = new XcsIdException((int) ErrorIdEnum.UnknownError,
-                    "CancelMethodDownload - exception " + ex.Message, ex);
+                    "RetryMethodDownload - exception " + ex.Message, ex);
                 return BadRequest(e);
             }
         }        

@@ -1,4 +1,5 @@
 using System;
+using System.Linq;
 using System.Threading.Tasks;
 using Microsoft.AspNetCore.Mvc;
 using Brimerel.Xcalibur.Common.Models.SequenceData.Models;
@@ -38,17 +39,14 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
             }
         }
 
-        /// <summary>
-        /// This always answers 200 with no body, whatever the declared array type says, and the
-        /// catch branch cannot be reached.
-        /// </summary>
         [HttpPost]
         [Route("details")]
         public ActionResult<ISequenceData[]> GetAllSequenceDetails()
         {
             try
             {
-                return Ok();
+                var sequenceIds = _acquisitionController.GetSequenceQueue(string.Empty).Result;
+                return sequenceIds.Select(id => (ISequenceData) _acquisitionController.GetSequenceDetails(id)).ToArray();
             }
             catch (Exception ex)
             {
