@@ -1,0 +1,7 @@
+namespace Brimerel.Xcalibur.Common.Models.DeviceSystem.Models
+{
+    public class SystemStatus
+    {
+        public bool IsBusyAcquiring { get; set; }
+    }
+}

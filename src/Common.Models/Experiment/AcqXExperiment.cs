@@ -1,0 +1,6 @@
+namespace Brimerel.Xcalibur.Common.Models.Experiment
+{
+    public class AcqXExperiment : Experiment
+    {
+    }
+}

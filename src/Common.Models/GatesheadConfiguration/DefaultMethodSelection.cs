@@ -1,0 +1,7 @@
+namespace Brimerel.Xcalibur.Common.Models.GatesheadConfiguration
+{
+    public class DefaultMethodSelection
+    {
+        public string CardType { get; set; }
+    }
+}

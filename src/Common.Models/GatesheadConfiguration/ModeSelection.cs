@@ -1,0 +1,7 @@
+namespace Brimerel.Xcalibur.Common.Models.GatesheadConfiguration
+{
+    public class ModeSelection
+    {
+        public string[] CardTypes { get; set; }
+    }
+}

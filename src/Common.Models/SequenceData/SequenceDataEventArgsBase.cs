@@ -1,0 +1,9 @@
+using System;
+
+namespace Brimerel.Xcalibur.Common.Models.SequenceData
+{
+    public class SequenceDataEventArgsBase
+    {
+        public Guid SequenceId { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace Brimerel.Xcalibur.Common.Models
+{
+    public struct StatusStruct
+    {
+        public bool IsBusy { get; set; }
+    }
+}

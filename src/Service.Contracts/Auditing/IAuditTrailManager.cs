@@ -1,0 +1,7 @@
+namespace Brimerel.Xcalibur.Service.Contracts.Auditing
+{
+    public interface IAuditTrailManager
+    {
+        void Initialize();
+    }
+}
