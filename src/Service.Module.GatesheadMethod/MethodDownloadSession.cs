@@ -61,8 +61,12 @@ namespace Brimerel.Xcalibur.Service.Module.GatesheadMethod
         public Task CancelDownloadSession(string sessionId)
         {
             var session = Find(sessionId);
-            session.Cancellation.Cancel();
-            session.Status.State = "Cancelled";
+            lock (session)
+            {
+                session.Cancellation.Cancel();
+                session.Status.State = "Cancelled";
+            }
+
             _events.Publish(new GhMethodDownloadSessionCancelledEventArgs { SessionId = sessionId });
             return Task.CompletedTask;
         }
@@ -115,7 +119,16 @@ namespace Brimerel.Xcalibur.Service.Module.GatesheadMethod
                             { SessionId = status.SessionId, Completed = status.Completed, Total = status.Total });
                     }
 
-                    status.State = "Completed";
+                    lock (session)
+                    {
+                        if (cancellation.IsCancellationRequested)
+                        {
+                            return;
+                        }
+
+                        status.State = "Completed";
+                    }
+
                     _events.Publish(new GhMethodDownloadSessionCompletedEventArgs { SessionId = status.SessionId });
                 }
                 catch (Exception) when (cancellation.IsCancellationRequested)
