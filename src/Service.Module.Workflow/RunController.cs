@@ -1,4 +1,5 @@
 using System.Linq;
+using System.Threading;
 using WorkflowCore.Interface;
 using Brimerel.Xcalibur.Common.Models.Experiment;
 using Brimerel.Xcalibur.Common.Models.Experiment.Events;
@@ -56,7 +57,12 @@ namespace Brimerel.Xcalibur.Service.Module.Workflow
                 return false;
             }
 
-            _workflowHost.TerminateWorkflow(jobId).Wait();
+            // The workflow can't be terminated while one of its steps runs: wait for it.
+            while (!_workflowHost.TerminateWorkflow(jobId).Result)
+            {
+                Thread.Sleep(10);
+            }
+
             foreach (var sequenceId in _acquisitionController.GetSequenceQueue(jobId).Result)
             {
                 _acquisitionController.RemoveSequence(sequenceId).Wait();
