@@ -69,9 +69,15 @@ namespace Brimerel.Xcalibur.Service.Module.ViExtension
 
         public bool StartEmitterOptimization(string cardId, GhCardOptimizationSettings settings)
         {
-            return GetCardStatus(cardId).IsCardInserted && Run(_optimizations, cardId, async token =>
+            if (!GetCardStatus(cardId).IsCardInserted)
             {
-                _optimized.TryRemove(cardId, out _);
+                return false;
+            }
+
+            // A card being optimized is no longer optimized from the start on.
+            _optimized.TryRemove(cardId, out _);
+            return Run(_optimizations, cardId, async token =>
+            {
                 for (var iteration = 1; iteration <= settings.Iterations; iteration++)
                 {
                     await Task.Delay(_data.Instrument.StepTime, token);
