@@ -89,6 +89,7 @@ namespace Brimerel.Xcalibur.Service.Host.Tests
         {
             await _service.Simulate("StepTime=200");
             var jobId = await _service.Submit("Pausing", "S1", "S2", "S3");
+            await _service.Sequence(jobId);
             Assert.True((bool) await _service.Get($"api/workflow/pause?jobId={jobId}"));
             await _service.UntilJobIs(jobId, "Paused");
             await Until(async () => (await _service.Sequence(jobId))["samples"].All(s => (string) s["status"] != "Acquiring"));

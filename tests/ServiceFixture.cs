@@ -109,7 +109,7 @@ namespace Brimerel.Xcalibur.Service.Host.Tests
         /// <summary>
         /// Sets the simulated instrument: no error and a short step unless the query says otherwise.
         /// </summary>
-        public Task Simulate(string query) => Post("api/system/simulate?StepTime=100&" + query);
+        public Task Simulate(string query) => Post("api/system/simulate?" + query + "&StepTime=100");
 
         public async Task<string> Submit(string name, params string[] samples)
         {
@@ -129,10 +129,15 @@ namespace Brimerel.Xcalibur.Service.Host.Tests
             (await Post("api/workflow/getCurrentJobs")).FirstOrDefault(j => (string) j["id"] == jobId);
 
         /// <summary>
-        /// The job's one sequence, with its samples.
+        /// The job's one sequence, with its samples, once the job's workflow has queued it.
         /// </summary>
-        public async Task<JToken> Sequence(string jobId) =>
-            (await Post("api/queue/sequences/details")).Single(s => (string) s["jobId"] == jobId);
+        public async Task<JToken> Sequence(string jobId)
+        {
+            JToken sequence = null;
+            await Until(async () => (sequence = (await Post("api/queue/sequences/details"))
+                .SingleOrDefault(s => (string) s["jobId"] == jobId)) != null);
+            return sequence;
+        }
 
         public static async Task Until(Func<Task<bool>> condition)
         {
