@@ -76,12 +76,12 @@ namespace Brimerel.Xcalibur.Service.Host
                 loggingBuilder.AddConsole();
             });
 
-            // Any origin is allowed. Credentials can't be combined with AllowAnyOrigin,
-            // so an origin predicate that accepts every host is used instead.
+            // The service listens on loopback only, so only pages served from this machine's
+            // loopback addresses are its clients; pages of any other origin are refused.
             services.AddCors(options =>
                 options.AddPolicy("CorsPolicy",
                     corsBuilder => {
-                        corsBuilder.SetIsOriginAllowed(host => { return true; })
+                        corsBuilder.SetIsOriginAllowed(host => Uri.TryCreate(host, UriKind.Absolute, out var origin) && origin.IsLoopback)
                             .AllowAnyMethod()
                             .AllowAnyHeader()
                             .AllowCredentials();

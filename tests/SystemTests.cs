@@ -1,5 +1,6 @@
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Threading.Tasks;
 using Xunit;
 using static Brimerel.Xcalibur.Service.Host.Tests.ServiceFixture;
@@ -47,6 +48,18 @@ namespace Brimerel.Xcalibur.Service.Host.Tests
             await _service.Post("api/system/devices/LC/operatingMode?mode=On");
             var devices = await _service.Get("api/system/devices/status");
             Assert.Equal(new[] { 0, 2 }, devices.Select(d => (int) d["operatingMode"]));
+        }
+
+        [Fact]
+        public async Task OnlyPagesServedFromLoopbackMayCallTheService()
+        {
+            foreach (var (origin, isAllowed) in new[] { ("http://localhost:4200", true), ("http://pages.example", false) })
+            {
+                var request = new HttpRequestMessage(HttpMethod.Get, "api/system/healthCheck");
+                request.Headers.Add("Origin", origin);
+                var response = await _service.Client.SendAsync(request);
+                Assert.Equal(isAllowed, response.Headers.Contains("Access-Control-Allow-Origin"));
+            }
         }
 
         [Fact]
