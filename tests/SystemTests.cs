@@ -51,6 +51,13 @@ namespace Brimerel.Xcalibur.Service.Host.Tests
         }
 
         [Fact]
+        public async Task SimulationTakesItsOptionsFromAJsonBody()
+        {
+            await _service.Post("api/system/simulate", new { Devices = new[] { "UV" }, StepTime = 100 });
+            Assert.Equal(new[] { "UV" }, (await _service.Get("api/system"))["devices"].Select(d => (string) d["name"]));
+        }
+
+        [Fact]
         public async Task OnlyPagesServedFromLoopbackMayCallTheService()
         {
             foreach (var (origin, isAllowed) in new[] { ("http://localhost:4200", true), ("http://pages.example", false) })

@@ -160,16 +160,16 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
 
         /// <summary>
         /// Replaces the whole shared options object rather than merging into it; every consumer of
-        /// the GlobalData instance then sees the new values.
+        /// the GlobalData instance then sees the new values. The options come from a JSON body when
+        /// the request has one, else from the query.
         /// </summary>
         [HttpPost]
         [Route("simulate")]
-        public ActionResult SetSimulation(SimulateOptions options)
+        public ActionResult SetSimulation(SimulateOptions options, [FromBody] SimulateOptions body = null)
         {
             try
             {
-                // A null options value from failed binding is stored as is.
-                GlobalData.Options = options;
+                GlobalData.Options = body ?? options;
                 return Ok();
             }
             catch (Exception ex)
