@@ -65,7 +65,8 @@ namespace Brimerel.Xcalibur.Service.Host
 
             var argsList = new List<string>(args);
 
-            var urlBinding = argsList.SingleOrDefault(a => a.EndsWith("console", StringComparison.InvariantCultureIgnoreCase));
+            var urlBinding = argsList.SingleOrDefault(a => a.EndsWith("console", StringComparison.InvariantCultureIgnoreCase)
+                && !a.EndsWith("LogToConsole", StringComparison.InvariantCultureIgnoreCase));
             if (urlBinding != null)
             {
                 isStandalone = true;
@@ -75,7 +76,7 @@ namespace Brimerel.Xcalibur.Service.Host
             var logToConsoleArg = argsList.SingleOrDefault(a => a.EndsWith("LogToConsole", StringComparison.InvariantCultureIgnoreCase));
             if (logToConsoleArg != null)
             {
-                isLogToConsole = false;
+                isLogToConsole = true;
                 argsList.Remove(logToConsoleArg);
             }
 

@@ -70,6 +70,19 @@ namespace Brimerel.Xcalibur.Service.Host.Tests
         }
 
         [Fact]
+        public void ConsoleSwitchIsNotTakenFromLogToConsole()
+        {
+            var args = new[] { "--console", "--LogToConsole" };
+            Program.ParseArgsForStandalone(ref args, out var isStandalone, out _);
+            Assert.True(isStandalone);
+            Assert.Empty(args);
+
+            args = new[] { "--LogToConsole" };
+            Program.ParseArgsForStandalone(ref args, out isStandalone, out _);
+            Assert.False(isStandalone);
+        }
+
+        [Fact]
         public async Task UnknownDeviceIsABadRequest()
         {
             await _service.Simulate("Devices=MS");
