@@ -168,11 +168,12 @@ namespace Brimerel.Xcalibur.Service.Host.Hubs
         }
 
         /// <summary>
-        /// The error is swallowed. The experiment stream still terminates, and clients get no
-        /// signal that it stopped.
+        /// The error is written to the console. The experiment stream still terminates, and clients
+        /// get no signal that it stopped.
         /// </summary>
         private void OnExperimentError(Exception ex)
         {
+            Console.WriteLine("Experiment events error: " + ex);
         }
 
         [ExcludeFromCodeCoverage]
@@ -198,6 +199,7 @@ namespace Brimerel.Xcalibur.Service.Host.Hubs
 
         private void OnDeviceSystemEventError(Exception ex)
         {
+            Console.WriteLine("Device system events error: " + ex);
         }
 
         [ExcludeFromCodeCoverage]
@@ -216,6 +218,7 @@ namespace Brimerel.Xcalibur.Service.Host.Hubs
 
         private void OnSequenceDataError(Exception ex)
         {
+            Console.WriteLine("Sequence data events error: " + ex);
         }
 
         [ExcludeFromCodeCoverage]
@@ -246,6 +249,7 @@ namespace Brimerel.Xcalibur.Service.Host.Hubs
 
         private void OnMethodDownloadSessionError(Exception ex)
         {
+            Console.WriteLine("Method download session events error: " + ex);
         }
 
         [ExcludeFromCodeCoverage]
@@ -290,6 +294,7 @@ namespace Brimerel.Xcalibur.Service.Host.Hubs
 
         private void OnGhCardError(Exception ex)
         {
+            Console.WriteLine("GhCard events error: " + ex);
         }
 
         [ExcludeFromCodeCoverage]
@@ -305,6 +310,7 @@ namespace Brimerel.Xcalibur.Service.Host.Hubs
 
         private void OnDetectorDataInfoError(Exception ex)
         {
+            Console.WriteLine("Detector data events error: " + ex);
         }
 
         /// <summary>
