@@ -68,16 +68,23 @@ namespace Brimerel.Xcalibur.Service.Host.Tests
                 {
                     var context = await _methodServer.GetContextAsync();
                     var file = Path.Combine(MethodServerFolder, Path.GetFileName(context.Request.Url.AbsolutePath));
-                    if (File.Exists(file))
+                    try
                     {
-                        await context.Response.OutputStream.WriteAsync(await File.ReadAllBytesAsync(file));
-                    }
-                    else
-                    {
-                        context.Response.StatusCode = 404;
-                    }
+                        if (File.Exists(file))
+                        {
+                            await context.Response.OutputStream.WriteAsync(await File.ReadAllBytesAsync(file));
+                        }
+                        else
+                        {
+                            context.Response.StatusCode = 404;
+                        }
 
-                    context.Response.Close();
+                        context.Response.Close();
+                    }
+                    catch (HttpListenerException)
+                    {
+                        // The service cancelled the download; go on serving.
+                    }
                 }
             });
         }
