@@ -44,8 +44,7 @@ namespace Brimerel.Xcalibur.Service.Host
             var notificationMediator = this._scope.Resolve<INotificationMediator>() as IStartable;
             notificationMediator?.Start();
 
-            var acquisitionController = this._scope.Resolve<IAcquisitionController>();
-            var startableAcquisitionController = acquisitionController as IStartable;
+            var startableAcquisitionController = this._scope.Resolve<IAcquisitionController>() as IStartable;
             startableAcquisitionController?.Start();
 
             var startableViExtensionProvider = this._scope.Resolve<IViExtensionProvider>() as IStartable;

@@ -232,7 +232,7 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
                 // returns null and calling ToObject throws, which the general catch reports as
                 // UnknownError rather than as a request error.
                 var selectedPairs 
-                    = ((JObject) data)["SelectedPairs"].ToObject<Dictionary<string, GhMatchedMethodTemplate>>();
+                    = data["SelectedPairs"].ToObject<Dictionary<string, GhMatchedMethodTemplate>>();
                 
                 // The string handed back by the download session is returned to the caller as is;
                 // the cancel and retry endpoints take a sessionId as a query value.
@@ -443,7 +443,7 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
                 // the map to the manual session, which works on templates taken from a zip rather
                 // than ones detected automatically.
                 var selectedPairs
-                    = ((JObject) data)["SelectedPairs"].ToObject<Dictionary<string, GhMatchedMethodTemplate>>();
+                    = data["SelectedPairs"].ToObject<Dictionary<string, GhMatchedMethodTemplate>>();
                 await _methodManualSession.StartLatestTemplatesUpdate(selectedPairs);
                 // Ok() returns a 200 response with no value; unlike the automatic download, no
                 // session id is handed back.

@@ -31,18 +31,17 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
         {
             try
             {
-                dynamic json = (dynamic) data;
+                dynamic json = data;
                 string workflow = json["Workflow"].ToObject<string>();
 
-                Experiment experiment = (Experiment) json["AcqXExperiment"].ToObject<Experiment>();
+                Experiment experiment = json["AcqXExperiment"].ToObject<Experiment>();
                 IExperiment iExperiment;
 
                 switch (experiment.ExperimentClass)
                 {
                     case "Brimerel.Xcalibur.Common.Models.Experiment.AcqXExperiment":
 
-                        AcqXExperiment instance = (AcqXExperiment) json["AcqXExperiment"].ToObject<AcqXExperiment>();
-                        iExperiment = instance;
+                        iExperiment = json["AcqXExperiment"].ToObject<AcqXExperiment>();
                         break;
                     default:
 
@@ -111,7 +110,7 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
         {
             try
             {
-                dynamic json = (dynamic) data;
+                dynamic json = data;
                 string id = json["JobId"].ToString();
                 Console.WriteLine("jobid ={0}", id);
                 IExperiment experiment = _runController.GetExperimentByJobId(id);
@@ -190,7 +189,7 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
         {
             try
             {
-                dynamic json = (dynamic) data;
+                dynamic json = data;
                 string evtName = json["EventName"].ToObject<string>();
                 string Id = json["JobId"].ToObject<string>();
 

@@ -36,8 +36,7 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
             {
                 bool systemAcquisitionStatus = _acquisitionController.IsAcquisitionQueueBusy();
                 Console.WriteLine("SystemController: Status =" + systemAcquisitionStatus);
-                StatusStruct status = new StatusStruct {IsBusy = systemAcquisitionStatus};
-                return status;
+                return new StatusStruct {IsBusy = systemAcquisitionStatus};
             }
             catch (Exception e)
             {
