@@ -54,7 +54,7 @@ namespace Brimerel.Xcalibur.Service.Host
             auditTrailManager?.Initialize();
 
             // ReSharper disable once UnusedVariable
-            var viListners = this._scope.Resolve<System.Collections.Generic.IEnumerable<IViExtListener>>();
+            var viListeners = this._scope.Resolve<System.Collections.Generic.IEnumerable<IViExtListener>>();
 
             // ReSharper disable once UnusedVariable
             var actionQueueManager = this._scope.Resolve<IActionQueueManager>();

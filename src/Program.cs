@@ -65,12 +65,12 @@ namespace Brimerel.Xcalibur.Service.Host
 
             var argsList = new List<string>(args);
 
-            var urlBinding = argsList.SingleOrDefault(a => a.EndsWith("console", StringComparison.InvariantCultureIgnoreCase)
+            var consoleArg = argsList.SingleOrDefault(a => a.EndsWith("console", StringComparison.InvariantCultureIgnoreCase)
                 && !a.EndsWith("LogToConsole", StringComparison.InvariantCultureIgnoreCase));
-            if (urlBinding != null)
+            if (consoleArg != null)
             {
                 isStandalone = true;
-                argsList.Remove(urlBinding);
+                argsList.Remove(consoleArg);
             }
 
             var logToConsoleArg = argsList.SingleOrDefault(a => a.EndsWith("LogToConsole", StringComparison.InvariantCultureIgnoreCase));

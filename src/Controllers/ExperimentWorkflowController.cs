@@ -191,9 +191,9 @@ namespace Brimerel.Xcalibur.Service.Host.Controllers
             {
                 dynamic json = data;
                 string evtName = json["EventName"].ToObject<string>();
-                string Id = json["JobId"].ToObject<string>();
+                string jobId = json["JobId"].ToObject<string>();
 
-                _runHost.PostEvent(Id, evtName, null);
+                _runHost.PostEvent(jobId, evtName, null);
 
                 return true;
             }
